@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace DealerCodeWpf;
+
+public partial class App : Application
+{
+}
