@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -139,7 +137,7 @@ public partial class MainWindow : Window
         // bar's Maximum.
         int left = 30 - (int)(secs % 30);           // seconds until next code
         UserText.Text = _id;
-        TokenText.Text = _id + ":" + Code(_secret, secs);
+        TokenText.Text = _id + ":" + TokenCode.Code(_secret, secs);
         Countdown.Value = left;                     // fills down to the next change
         CopyBtn.IsEnabled = true;
         if (_copyTicks > 0) { _copyTicks--; InfoText.Text = "Copied to clipboard ✓"; }
@@ -147,7 +145,7 @@ public partial class MainWindow : Window
     }
 
     private string TokenValue() =>
-        (_id.Length == 0 || _secret.Length == 0) ? null : _id + ":" + Code(_secret, (long)NowUnix());
+        (_id.Length == 0 || _secret.Length == 0) ? null : _id + ":" + TokenCode.Code(_secret, (long)NowUnix());
 
     private void Copy_Click(object s, RoutedEventArgs e)
     {
@@ -155,49 +153,5 @@ public partial class MainWindow : Window
         if (t == null) return;
         // Five 500 ms ticks keep the copy notice up for about 2.5 seconds.
         try { Clipboard.SetText(t); _copyTicks = 5; Tick(); } catch { }
-    }
-
-    /* ---- HMAC-SHA256(base32 secret, T) mod 1e6, T = unix_time/30 ------- */
-    private static string Code(string secret, long unixSeconds)
-    {
-        try
-        {
-            byte[] key = Base32(secret);
-            long counter = unixSeconds / 30;
-            byte[] c = BitConverter.GetBytes(counter);
-            // The counter is hashed as 8 big-endian bytes, so little-endian output is reversed
-            // first.
-            if (BitConverter.IsLittleEndian) Array.Reverse(c);
-            using var hmac = new HMACSHA256(key);
-            byte[] h = hmac.ComputeHash(c);
-            // The low nibble of the last byte picks the offset, 0..15, so off + 3 stays within the
-            // 32-byte hash.
-            int off = h[h.Length - 1] & 0x0f;
-            // The top bit of the first byte is masked so the 31-bit value is non-negative before
-            // the modulo.
-            int code = ((h[off] & 0x7f) << 24 | (h[off + 1] & 0xff) << 16 |
-                        (h[off + 2] & 0xff) << 8 | (h[off + 3] & 0xff)) % 1000000;
-            return code.ToString("D6");
-        }
-        catch { return "??????"; }
-    }
-
-    private static byte[] Base32(string s)
-    {
-        const string A = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
-        s = s.TrimEnd('=').ToUpperInvariant();
-        int buf = 0, bits = 0; var list = new List<byte>();
-        foreach (char ch in s)
-        {
-            int v = A.IndexOf(ch);
-            // Characters outside the alphabet, including spaces and digits 0, 1, 8, 9, are skipped
-            // rather than rejected.
-            if (v < 0) continue;
-            buf = (buf << 5) | v; bits += 5;
-            // Leftover bits under 8 at the end are dropped; 16 characters give 80 bits, exactly 10
-            // bytes.
-            if (bits >= 8) { bits -= 8; list.Add((byte)((buf >> bits) & 0xff)); }
-        }
-        return list.ToArray();
     }
 }
